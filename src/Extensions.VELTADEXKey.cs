@@ -1,4 +1,3 @@
-using VELTADEX.Patterns;
 using System;
 
 namespace VELTADEX.UTL

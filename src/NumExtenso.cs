@@ -69,7 +69,7 @@ namespace VELTADEX.UTL
                 // The sign is discarded; -3.50 reads like 3.50.
                 UInt32 valor = (UInt32)Math.Truncate(Math.Abs(num));
                 // For 12.345 rounding gives 12.34 (banker's rounding), so cents = 34.
-                UInt32 cents = (UInt32)((num % 1m) * 100);
+                UInt32 cents = (UInt32)((Math.Abs(num) % 1m) * 100);
                 if (cents > 0)
                 {
                     centTxt = GetDezenasUnidades(cents);
@@ -137,7 +137,7 @@ namespace VELTADEX.UTL
                     // null.
                     if (num == 1)
                     {
-                        valorTxt = "Um milhão, " + valorTxt;
+                        valorTxt = "um milhão, " + valorTxt;
                     }
                     else
                     {

@@ -35,25 +35,25 @@ namespace VELTADEX.UTL
             /// <summary>
             /// Corresponde a configuração apontarno servidor local
             /// </summary>
-            [System.ComponentModel.Description("DBLOCAL")]
+            [Description("DBLOCAL")]
             Local,
 
             /// <summary>
             /// Corresponde a configuração apontarno servidor hml
             /// </summary>
-            [System.ComponentModel.Description("DBREMOTE")]
+            [Description("DBREMOTE")]
             Remote,
 
             /// <summary>
             /// Corresponde a configuração apontarno servidor Teste
             /// </summary>
-            [System.ComponentModel.Description("DBTESTE")]
+            [Description("DBTESTE")]
             Test = 99,
 
             /// <summary>
             /// Corresponde a configuração apontarno servidor para criar as tabelas do projeto
             /// </summary>
-            [System.ComponentModel.Description("name=GCIUTLConnection")]
+            [Description("name=GCIUTLConnection")]
             Model = 98
         }
 
