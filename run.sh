@@ -1,13 +1,42 @@
 #!/usr/bin/env bash
-# Installs what is missing (Mono), builds everything, then runs all tests (bash run.sh test) or the
-# example (bash run.sh example).
+# Installs what is missing (Mono, PostgreSQL), builds everything, starts PostgreSQL and the SQL Server
+# stand-in, then runs all tests (bash run.sh test) or the example (bash run.sh example), and stops
+# them after.
 set -euo pipefail
 cd "$(dirname "$0")"
 
-if ! command -v mono >/dev/null; then
+if ! command -v mono >/dev/null || ! command -v pg_ctlcluster >/dev/null; then
   apt-get update
-  DEBIAN_FRONTEND=noninteractive apt-get install -y mono-complete
+  DEBIAN_FRONTEND=noninteractive apt-get install -y mono-complete postgresql
 fi
+
+pids=()
+stop() {
+  kill "${pids[@]}" 2>/dev/null || true
+  pg_ctlcluster 15 main stop || true
+}
+trap stop EXIT
+
+wait_for_port() {
+  for _ in $(seq 100); do
+    (echo > "/dev/tcp/127.0.0.1/$1") 2>/dev/null && return 0
+    sleep 0.2
+  done
+  echo "nothing listens on port $1" >&2
+  return 1
+}
+
+# PostgreSQL behind the SQL Server stand-in, with a new database each run.
+pg_ctlcluster 15 main status >/dev/null || pg_ctlcluster 15 main start
+su postgres -c "psql -q -c \"ALTER ROLE postgres PASSWORD 'standin'\""
+su postgres -c "dropdb --if-exists veltadex && createdb veltadex"
+su postgres -c "psql -q -v ON_ERROR_STOP=1 -d veltadex" < stubs/SqlServerStandIn/schema.sql
+
+dotnet build stubs/SqlServerStandIn
+dotnet stubs/SqlServerStandIn/bin/Debug/net10.0/SqlServerStandIn.dll 14330 \
+  "Host=127.0.0.1;Username=postgres;Password=standin;Database=veltadex" &
+pids+=($!)
+wait_for_port 14330
 
 case "${1:-test}" in
   test) dotnet test tests ;;

@@ -58,5 +58,24 @@ namespace VELTADEX.UTL.Tests
             Assert.Equal("Server=.;Initial Catalog=X", ConnectionTools.SetConfiguredDataSource("Server=.;Initial Catalog=X", "srv"));
             Assert.Null(ConnectionTools.SetConfiguredDataSource(null, "srv"));
         }
+
+        [Fact]
+        public void WritesAndChangesATypedSettingInTheDatabase()
+        {
+            Assert.True(Settings.SetAppSettingDB("Tentativas", 3));
+            Assert.Equal(3, Settings.GetAppSettingDB<int>("Tentativas"));
+
+            Assert.True(Settings.SetAppSettingDB("Tentativas", 5));
+            Assert.Equal(5, Settings.GetAppSettingDB<int>("Tentativas"));
+        }
+
+        [Fact]
+        public void DatabaseReadOfAnotherTypeOrAMissingKeyGivesTheDefault()
+        {
+            Assert.True(Settings.SetAppSettingDB("Limite", 7));
+            Assert.Equal(0L, Settings.GetAppSettingDB<long>("Limite"));
+            Assert.Null(Settings.GetAppSettingDB<string>("NuncaGravada"));
+            Assert.False(Settings.SetAppSettingDB("Longa", new string('x', 501)));
+        }
     }
 }
