@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
-# Installs what is missing (Mono, PostgreSQL), builds everything, starts PostgreSQL and the SQL Server
-# stand-in, then runs all tests (bash run.sh test) or the example (bash run.sh example), and stops
+# Installs what is missing (Mono, PostgreSQL), builds everything, starts PostgreSQL, the SQL Server
+# stand-in and the SMTP stand-in, then runs all tests (bash run.sh test) or the example (bash run.sh example), and stops
 # them after.
 set -euo pipefail
 cd "$(dirname "$0")"
@@ -29,7 +29,7 @@ wait_for_port() {
 # PostgreSQL behind the SQL Server stand-in, with a new database each run.
 pg_ctlcluster 15 main status >/dev/null || pg_ctlcluster 15 main start
 su postgres -c "psql -q -c \"ALTER ROLE postgres PASSWORD 'standin'\""
-su postgres -c "dropdb --if-exists veltadex && createdb veltadex"
+su postgres -c "dropdb --if-exists --force veltadex && createdb veltadex"
 su postgres -c "psql -q -v ON_ERROR_STOP=1 -d veltadex" < stubs/SqlServerStandIn/schema.sql
 
 dotnet build stubs/SqlServerStandIn
@@ -37,6 +37,13 @@ dotnet stubs/SqlServerStandIn/bin/Debug/net10.0/SqlServerStandIn.dll 14330 \
   "Host=127.0.0.1;Username=postgres;Password=standin;Database=veltadex" &
 pids+=($!)
 wait_for_port 14330
+
+# SMTP stand-in, keeping each message it receives as a .eml file in SMTP_STANDIN_MAIL.
+export SMTP_STANDIN_MAIL="${SMTP_STANDIN_MAIL:-$(mktemp -d)}"
+dotnet build stubs/SmtpStandIn
+dotnet stubs/SmtpStandIn/bin/Debug/net10.0/SmtpStandIn.dll 2525 "$SMTP_STANDIN_MAIL" &
+pids+=($!)
+wait_for_port 2525
 
 case "${1:-test}" in
   test) dotnet test tests ;;

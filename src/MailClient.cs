@@ -74,7 +74,7 @@ namespace VELTADEX.UTL
         {
             var message = new MimeMessage();
 
-            var fromAddress = new MailboxAddress(from.Address, from.Name);
+            var fromAddress = new MailboxAddress(from.Name, from.Address);
             message.Headers[HeaderId.ReplyTo] = fromAddress.ToString(true);
             message.From.Add(fromAddress);
             var isDEBUG = Settings.GetAppSettingDB<bool>("DebugMode");
@@ -94,7 +94,7 @@ namespace VELTADEX.UTL
             // To
             foreach (var toRecipient in to)
             {
-                message.To.Add(new MailboxAddress(toRecipient.Address, toRecipient.Name));
+                message.To.Add(new MailboxAddress(toRecipient.Name, toRecipient.Address));
             }
 
             //Bcc
@@ -104,7 +104,7 @@ namespace VELTADEX.UTL
                 {
                     foreach (var bccRecipient in bcc)
                     {
-                        message.Bcc.Add(new MailboxAddress(bccRecipient.Address, bccRecipient.Name));
+                        message.Bcc.Add(new MailboxAddress(bccRecipient.Name, bccRecipient.Address));
                     }
                 }
             }
