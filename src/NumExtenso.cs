@@ -129,9 +129,9 @@ namespace VELTADEX.UTL
                 }
                 else
                 {
-                    ult3 = num % 1000;
+                    UInt32 milhares = num % 1000;
                     num = num / 1000;
-                    valorTxt = GetClasseNumerica(ult3) + " mil" + (string.IsNullOrEmpty(valorTxt) ? string.Empty : (ult3 < 100 ? " e " : ", ") + valorTxt);
+                    valorTxt = GetClasseNumerica(milhares) + " mil" + (string.IsNullOrEmpty(valorTxt) ? string.Empty : (ult3 < 100 ? " e " : ", ") + valorTxt);
 
                     // Only a single leading million is supported; two million or more returns
                     // null.
