@@ -155,40 +155,20 @@ class TdsSession(TcpClient client, string postgres)
 
     static object ReadValue(BinaryReader r)
     {
+        // NVARCHAR only, as SqlClient sends strings; a maximum of 0xFFFF means (MAX), sent in chunks.
         var type = r.ReadByte();
-        switch (type)
+        if (type != 0xE7) throw new NotSupportedException($"Parameter type 0x{type:X2} is not served by the SQL Server stand-in.");
+        var max = r.ReadUInt16();
+        r.ReadBytes(5);
+        if (max != 0xFFFF)
         {
-            case 0xE7: case 0xEF: case 0xA7: case 0xAF:
-                // NVARCHAR, NCHAR, VARCHAR, CHAR: a maximum of 0xFFFF means (MAX), sent in chunks.
-                var max = r.ReadUInt16();
-                r.ReadBytes(5);
-                byte[] bytes;
-                if (max == 0xFFFF)
-                {
-                    if (r.ReadUInt64() == ulong.MaxValue) return DBNull.Value;
-                    var chunks = new MemoryStream();
-                    for (uint size; (size = r.ReadUInt32()) != 0;) chunks.Write(r.ReadBytes((int)size));
-                    bytes = chunks.ToArray();
-                }
-                else
-                {
-                    var size = r.ReadUInt16();
-                    if (size == 0xFFFF) return DBNull.Value;
-                    bytes = r.ReadBytes(size);
-                }
-                return type is 0xE7 or 0xEF ? Encoding.Unicode.GetString(bytes) : Encoding.Latin1.GetString(bytes);
-            case 0x26: case 0x68: case 0x6D:
-                // INTN, BITN, FLTN
-                r.ReadByte();
-                var length = r.ReadByte();
-                if (length == 0) return DBNull.Value;
-                var value = r.ReadBytes(length);
-                if (type == 0x68) return value[0] != 0;
-                if (type == 0x6D) return length == 4 ? BitConverter.ToSingle(value) : BitConverter.ToDouble(value);
-                return length switch { 1 => (short)value[0], 2 => BitConverter.ToInt16(value), 4 => BitConverter.ToInt32(value), _ => BitConverter.ToInt64(value) };
-            default:
-                throw new NotSupportedException($"Parameter type 0x{type:X2} is not served by the SQL Server stand-in.");
+            var size = r.ReadUInt16();
+            return size == 0xFFFF ? DBNull.Value : Encoding.Unicode.GetString(r.ReadBytes(size));
         }
+        if (r.ReadUInt64() == ulong.MaxValue) return DBNull.Value;
+        var chunks = new MemoryStream();
+        for (uint size; (size = r.ReadUInt32()) != 0;) chunks.Write(r.ReadBytes((int)size));
+        return Encoding.Unicode.GetString(chunks.ToArray());
     }
 
     void Execute(BinaryWriter w, string sql, NpgsqlParameter[] parameters, bool rpc)
@@ -204,9 +184,9 @@ class TdsSession(TcpClient client, string postgres)
             {
                 if (reader.FieldCount == 0) continue;
                 tables++;
-                var kinds = WriteColumns(w, reader);
+                WriteColumns(w, reader);
                 long rows = 0;
-                for (; reader.Read(); rows++) WriteRow(w, reader, kinds);
+                for (; reader.Read(); rows++) WriteRow(w, reader);
                 WriteDone(w, statementDone, DoneMore | DoneCount, rows, 0xC1);
             } while (reader.NextResult());
             reader.Close();
@@ -265,59 +245,30 @@ class TdsSession(TcpClient client, string postgres)
         tx = null;
     }
 
-    // Column kinds: 0 NVARCHAR, else the byte length of an INTN (2, 4, 8), BITN (-1) or FLTN (-4, -8).
-    static int[] WriteColumns(BinaryWriter w, NpgsqlDataReader reader)
+    // Every column goes out as NVARCHAR text, which is what config.AppSettings holds.
+    static void WriteColumns(BinaryWriter w, NpgsqlDataReader reader)
     {
         w.Write((byte)0x81);
         w.Write((ushort)reader.FieldCount);
-        var kinds = new int[reader.FieldCount];
-        for (int i = 0; i < kinds.Length; i++)
+        for (int i = 0; i < reader.FieldCount; i++)
         {
-            var type = reader.GetFieldType(i);
-            kinds[i] = type == typeof(short) ? 2 : type == typeof(int) ? 4 : type == typeof(long) ? 8
-                : type == typeof(bool) ? -1 : type == typeof(float) ? -4 : type == typeof(double) ? -8 : 0;
             w.Write(0u);
             w.Write((ushort)0x0001);
-            if (kinds[i] == 0)
-            {
-                w.Write((byte)0xE7);
-                w.Write((ushort)8000);
-                w.Write([0x09, 0x04, 0xD0, 0x00, 0x34]);
-            }
-            else
-            {
-                w.Write((byte)(kinds[i] > 0 ? 0x26 : kinds[i] == -1 ? 0x68 : 0x6D));
-                w.Write((byte)Math.Abs(kinds[i]));
-            }
+            w.Write((byte)0xE7);
+            w.Write((ushort)8000);
+            w.Write([0x09, 0x04, 0xD0, 0x00, 0x34]);
             w.Write(BVarChar(reader.GetName(i)));
         }
-        return kinds;
     }
 
-    static void WriteRow(BinaryWriter w, NpgsqlDataReader reader, int[] kinds)
+    static void WriteRow(BinaryWriter w, NpgsqlDataReader reader)
     {
         w.Write((byte)0xD1);
-        for (int i = 0; i < kinds.Length; i++)
+        for (int i = 0; i < reader.FieldCount; i++)
         {
-            var isNull = reader.IsDBNull(i);
-            if (kinds[i] == 0)
-            {
-                var text = isNull ? null : Encoding.Unicode.GetBytes(Convert.ToString(reader.GetValue(i), System.Globalization.CultureInfo.InvariantCulture));
-                w.Write((ushort)(text?.Length ?? 0xFFFF));
-                if (text != null) w.Write(text);
-                continue;
-            }
-            w.Write((byte)(isNull ? 0 : Math.Abs(kinds[i])));
-            if (isNull) continue;
-            switch (kinds[i])
-            {
-                case 2: w.Write(reader.GetInt16(i)); break;
-                case 4: w.Write(reader.GetInt32(i)); break;
-                case 8: w.Write(reader.GetInt64(i)); break;
-                case -1: w.Write(reader.GetBoolean(i)); break;
-                case -4: w.Write(reader.GetFloat(i)); break;
-                default: w.Write(reader.GetDouble(i)); break;
-            }
+            var text = reader.IsDBNull(i) ? null : Encoding.Unicode.GetBytes(Convert.ToString(reader.GetValue(i), System.Globalization.CultureInfo.InvariantCulture));
+            w.Write((ushort)(text?.Length ?? 0xFFFF));
+            if (text != null) w.Write(text);
         }
     }
 
