@@ -52,7 +52,7 @@ namespace VELTADEX.UTL
             _cacheValores.Add(900, "novecentos");
             _cacheValores.Add(1000, "mil");
             // Only one million has a word; GetValor spells up to 1,999,999 and returns null above.
-            _cacheValores.Add(1000000, "milhão");
+            _cacheValores.Add(1000000, "um milhão");
         }
 
         public static string GetValorMonetario(decimal num) => GetValorMonetario(num, new string[] {"euro", "euros", "cêntimo", "cêntimos" });
@@ -131,7 +131,7 @@ namespace VELTADEX.UTL
                 {
                     UInt32 milhares = num % 1000;
                     num = num / 1000;
-                    valorTxt = GetClasseNumerica(milhares) + " mil" + (string.IsNullOrEmpty(valorTxt) ? string.Empty : (ult3 < 100 ? " e " : ", ") + valorTxt);
+                    if (milhares > 0) valorTxt = GetClasseNumerica(milhares) + " mil" + (string.IsNullOrEmpty(valorTxt) ? string.Empty : (ult3 < 100 ? " e " : ", ") + valorTxt);
 
                     // Only a single leading million is supported; two million or more returns
                     // null.

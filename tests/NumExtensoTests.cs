@@ -13,6 +13,8 @@ namespace VELTADEX.UTL.Tests
         [InlineData(12345u, "Doze mil, trezentos e quarenta e cinco")]
         [InlineData(1234567u, "Um milhão, duzentos e trinta e quatro mil, quinhentos e sessenta e sete")]
         [InlineData(1050123u, "Um milhão, cinquenta mil, cento e vinte e três")]
+        [InlineData(1000000u, "Um milhão")]
+        [InlineData(1000001u, "Um milhão, um")]
         [InlineData(2000000u, null)]
         public void SpellsNumbers(uint numero, string texto)
         {
