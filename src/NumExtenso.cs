@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 
 namespace VELTADEX.UTL
@@ -7,9 +8,9 @@ namespace VELTADEX.UTL
     {
         /// <summary>
         /// Number-to-word table; GetDezenasUnidades adds composed tens such as 21 at runtime, so
-        /// the dictionary grows and is shared without locking.
+        /// the dictionary grows and is shared between threads.
         /// </summary>
-        private static Dictionary<uint, string> _cacheValores = new Dictionary<uint, string>();
+        private static IDictionary<uint, string> _cacheValores = new ConcurrentDictionary<uint, string>();
 
         static NumExtenso()
         {
@@ -202,7 +203,7 @@ namespace VELTADEX.UTL
                     valorTxt += " e " + _cacheValores[unid];
                 }
 
-                _cacheValores.Add(num, valorTxt);
+                _cacheValores[num] = valorTxt;
             }
             return valorTxt;
         }
