@@ -59,7 +59,7 @@ namespace VELTADEX.UTL
         public static string GetValorMonetario(decimal num) => GetValorMonetario(num, new string[] {"euro", "euros", "cêntimo", "cêntimos" });
         /// <summary>
         /// moeda holds singular unit, plural unit, singular cent, plural cent in that order. Any
-        /// exception yields null.
+        /// exception, or units that GetValor cannot spell, yields null.
         /// </summary>
         private static string GetValorMonetario(decimal num, string[] moeda)
         {
@@ -78,6 +78,7 @@ namespace VELTADEX.UTL
                 }
 
                 valorTxt = GetValor(valor);
+                if (valorTxt is null) return null;
                 // Zero units still produce "Zero euros", but when cents exist only the cents text
                 // is returned, e.g. 0.50 gives "cinquenta cêntimos".
                 valorTxt += valor == 1 ? $" {moeda[0]}" : $" {moeda[1]}";

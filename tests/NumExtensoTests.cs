@@ -27,6 +27,7 @@ namespace VELTADEX.UTL.Tests
         [InlineData("0.50", "cinquenta cêntimos")]
         [InlineData("0", "Zero euros")]
         [InlineData("-3.50", "Três euros e cinquenta cêntimos")]
+        [InlineData("2000000.10", null)]
         public void SpellsEuroAmounts(string valor, string texto)
         {
             Assert.Equal(texto, NumExtenso.GetValorMonetario(decimal.Parse(valor, System.Globalization.CultureInfo.InvariantCulture)));
