@@ -152,7 +152,7 @@ namespace VELTADEX.UTL
             {
                 // Uppercases the first letter by shifting the character code by 32, which holds
                 // for unaccented lowercase ASCII letters.
-                valorTxt = (char)(valorTxt[0].GetHashCode() - 32) + valorTxt.Substring(1);
+                valorTxt = (char)(valorTxt[0] - 32) + valorTxt.Substring(1);
             }
             return valorTxt;
         }
