@@ -29,12 +29,12 @@ namespace VELTADEX.UTL.Helper
             this.Success = false;
             if (ex.InnerException != null)
             {
-                var comex = ex.InnerException as System.Data.Entity.Core.UpdateException;
-                if (ex.InnerException.Source == "EntityFramework" && comex != null && comex.InnerException != null)
+                var updateException = ex.InnerException as System.Data.Entity.Core.UpdateException;
+                if (ex.InnerException.Source == "EntityFramework" && updateException != null && updateException.InnerException != null)
                 {
-                    this.Message = comex.InnerException.Message;
+                    this.Message = updateException.InnerException.Message;
                     // The key is null when the exception carries no state entries.
-                    log.Error(ex, "ServiceResult exception: {message}", comex.StateEntries.FirstOrDefault()?.EntityKey);
+                    log.Error(ex, "ServiceResult exception: {message}", updateException.StateEntries.FirstOrDefault()?.EntityKey);
                 }
                 else
                 {
